@@ -19,10 +19,11 @@ public sealed class DiscordApiException : Exception
         int? errorCode = null, TimeSpan? retryAfter = null)
         : base(Describe(operation, kind, statusCode, errorCode, retryAfter))
     {
-        // Only the kind and the error code are kept as properties; everything else lives in the
-        // message text.
+        // The kind, the error code and the wait are kept as properties; everything else lives in
+        // the message text.
         Kind = kind;
         ErrorCode = errorCode;
+        RetryAfter = retryAfter;
     }
 
     /// <summary>What the failure means, so a caller does not parse the service's own wording.</summary>
@@ -30,6 +31,9 @@ public sealed class DiscordApiException : Exception
 
     /// <summary>Discord's own error code, when the answer carried one.</summary>
     public int? ErrorCode { get; }
+
+    /// <summary>The wait Discord asked for before the next attempt, when it asked for one.</summary>
+    public TimeSpan? RetryAfter { get; }
 
     /// <summary>
     /// Builds the human message for a failed call.
