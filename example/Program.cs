@@ -5,12 +5,13 @@ using Microsoft.Extensions.Configuration;
 using Renrelia.Hostpanel.Plugins.Discord;
 using Renrelia.Hostpanel.Plugins.Discord.Domain;
 using Renrelia.Hostpanel.Plugins.Discord.Domain.Exceptions;
+using Renrelia.Hostpanel.Plugins.Discord.Infrastructure.Configuration;
 using StandIns;
 
 var configuration = new ConfigurationBuilder().AddCommandLine(args).Build();
 // The stand-in serves the webhook named for it, or else the configured one.
 var served = DiscordWebhook.TryParse(
-    configuration["standin:webhook_url"] ?? configuration["integration:discord:webhook_url"], out var webhook)
+    configuration["standin:webhook_url"] ?? new DiscordSettingsReader(configuration).ReadWebhookText(), out var webhook)
     ? new Dictionary<string, string> { [webhook!.Id] = webhook.Token }
     : [];
 var discord = new DiscordStandIn(served, TimeProvider.System);
