@@ -186,9 +186,10 @@ internal sealed class DiscordApiClient(HttpClient http, PluginHttp pluginHttp, D
             using var response = await pluginHttp.SendAsync(http, request, DiscordEndpoint.Timeout, ct);
             // The final host is checked before any of the body is read.
             PluginHttp.EnsureFinalHost(response, address);
-            // Error bodies are read under the same 65536-byte (64 KiB) bound and the same timeout
-            // as successful ones.
-            var answer = await pluginHttp.ReadBoundedAsync(response, 65536, DiscordEndpoint.Timeout, ct);
+            // Error bodies are read under the same size bound and the same timeout as successful
+            // ones.
+            var answer = await pluginHttp.ReadBoundedAsync(response, DiscordEndpoint.MaxAnswerBytes,
+                DiscordEndpoint.Timeout, ct);
 
             if (response.IsSuccessStatusCode)
             {
