@@ -42,10 +42,10 @@ public sealed class DiscordApiException : Exception
         int? errorCode, TimeSpan? retryAfter)
     {
         // A null status, as for a request that got no answer, reads "no response".
-        var detail = statusCode is null ? "no response" : $"HTTP {(int)statusCode}";
+        var detail = statusCode is null ? "no response" : $"HTTP {statusCode}";
         if (errorCode is not null)
         {
-            detail += $", code {(int)errorCode}";
+            detail += $", code {errorCode}";
         }
 
         if (retryAfter is not null)
