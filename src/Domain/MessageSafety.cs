@@ -112,13 +112,13 @@ public static class MessageSafety
         }
 
         var sum = 0;
-        var double_ = false;
+        var doubleDigit = false;
         // Digits are walked from the rightmost one, which is never doubled.
         for (var index = digits.Length - 1; index >= 0; index--)
         {
             var digit = digits[index] - '0';
             // Every second digit from the right is doubled.
-            if (double_)
+            if (doubleDigit)
             {
                 digit *= 2;
                 if (digit > 9)
@@ -130,7 +130,7 @@ public static class MessageSafety
             }
 
             sum += digit;
-            double_ = !double_;
+            doubleDigit = !doubleDigit;
         }
 
         // Only a total that is a multiple of 10 counts as a card number.
