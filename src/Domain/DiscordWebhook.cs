@@ -8,7 +8,7 @@ namespace Renrelia.Hostpanel.Plugins.Discord.Domain;
 /// </summary>
 /// <remarks>
 /// Only the two Discord hosts are accepted, and only the webhook path Discord issues, so the
-/// credential cannot be aimed at an address the plugin did not mean (RFC-003 §7.1). The address
+/// credential cannot be aimed at an address the plugin did not mean. The address
 /// itself is never part of a failure, a log, or this object's text form; that redaction is pinned
 /// by <c>DiscordArchitectureTests</c>.
 /// </remarks>

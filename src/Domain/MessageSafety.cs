@@ -82,7 +82,7 @@ public static class MessageSafety
         cleaned = DigitRun.Replace(cleaned, match => IsCardNumber(match.Value) ? Redacted : match.Value);
 
         // Discord message's content is capped at 2000 characters by the API
-        // itself; cut it here at the boundary (RFC-002 B-5.1) so a long body lands
+        // itself; cut it here at the boundary so a long body lands
         // shortened rather than Discord rejecting the send.
         return cleaned.Length > MaxBodyLength ? cleaned[..MaxBodyLength] : cleaned;
     }

@@ -4,11 +4,11 @@ namespace Renrelia.Hostpanel.Plugins.Discord.Domain;
 
 /// <summary>
 /// A message as an admin wrote it: the words, with named spots where the generated text goes.
-/// Which is how one configured message carries events whose words are not the same (RFC-006 N-3.4).
+/// Which is how one configured message carries events whose words are not the same.
 /// </summary>
 /// <remarks>
 /// A template holds only the spots it names and reads no account, client, or service: every value
-/// is handed in by the caller, already known to be safe to say (RFC-EMAIL §5). The text produced
+/// is handed in by the caller, already known to be safe to say. The text produced
 /// still goes through <see cref="MessageSafety" /> afterwards, which is what keeps a value an admin
 /// pasted in from a system with its own limits from being sent over. An empty template keeps the
 /// message exactly as it was, so configuring nothing changes nothing.

@@ -3,7 +3,7 @@ namespace Renrelia.Hostpanel.Plugins.Discord.Domain.Enums;
 /// <summary>
 /// What a failed Discord request means for whether it is worth sending again. A delivery retries on
 /// the kinds that might succeed later and stops on the others, and a check reports whether the
-/// webhook answered at all, which says nothing about whether this caller may post to it (RFC-003 §9).
+/// webhook answered at all, which says nothing about whether this caller may post to it.
 /// </summary>
 public enum DiscordFailureKind
 {

@@ -15,7 +15,7 @@ public static class DiscordConfigKeys
 
     /// <summary>
     /// The admin's own wording for a message, written with the template's tokens, so one sender
-    /// can handle every event (RFC-006 N-3.4).
+    /// can handle every event.
     /// </summary>
     public const string MessageTemplate = "message_template";
 

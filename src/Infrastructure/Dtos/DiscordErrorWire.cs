@@ -18,7 +18,7 @@ internal sealed class DiscordErrorWire
     /// <summary>
     /// How many seconds to wait, as given in a rate-limited answer. Discord sends this as a
     /// floating-point number of seconds (for example <c>1.5</c>), so the field type has to hold
-    /// fractions: a whole-number type rejects that answer, and the RFC-003 §4.3 backoff is left
+    /// fractions: a whole-number type rejects that answer, and the backoff is left
     /// with nothing to honour.
     /// </summary>
     [JsonPropertyName("retry_after")]

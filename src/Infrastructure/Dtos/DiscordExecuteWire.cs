@@ -17,7 +17,7 @@ namespace Renrelia.Hostpanel.Plugins.Discord.Infrastructure.Dtos;
 internal sealed class DiscordExecuteWire
 {
     /// <summary>
-    /// Suppresses embed auto-expansion for the message only (RFC-002 B-5.1), so a bare
+    /// Suppresses embed auto-expansion for the message only, so a bare
     /// URL in the text is not expanded into a title, description and thumbnail.
     /// </summary>
     public const int SuppressEmbeds = 1 << 2;
@@ -36,7 +36,7 @@ internal sealed class DiscordExecuteWire
     public DiscordAllowedMentionsWire AllowedMentions { get; set; } = new();
 
     /// <summary>
-    /// Message bit flags (RFC-002 B-5.1). Set to <see cref="SuppressEmbeds" /> so the
+    /// Message bit flags. Set to <see cref="SuppressEmbeds" /> so the
     /// service does not auto-expand the event's link into a rich embed.
     /// </summary>
     [JsonPropertyName("flags")]
