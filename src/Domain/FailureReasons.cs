@@ -23,7 +23,7 @@ public static class FailureReasons
     /// <summary>The request may have reached Discord, so a success was not observed.</summary>
     public const string OutcomeUnknown = "outcome_unknown";
 
-    /// <summary>An answer arrived that was not in Discord's data's shape.</summary>
+    /// <summary>An answer arrived that was not in the shape of Discord's API.</summary>
     public const string UnreadableAnswer = "unreadable_answer";
 
     /// <summary>Discord refused the request, with no error code to narrow the refusal.</summary>

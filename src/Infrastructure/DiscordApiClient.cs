@@ -71,7 +71,7 @@ internal sealed class DiscordApiClient(HttpClient http, PluginHttp pluginHttp, D
                     (int)HttpStatusCode.OK);
             }
 
-            // A message identifier is a whole number in Discord's data, so a non-numeric one is
+            // A message identifier is a whole number in Discord's API, so a non-numeric one is
             // rejected as above instead of being kept.
             return new SentMessage(message.Id);
         }
@@ -136,7 +136,7 @@ internal sealed class DiscordApiClient(HttpClient http, PluginHttp pluginHttp, D
         }
     }
 
-    /// <summary>Maps an Discord status to a coarse meaning.</summary>
+    /// <summary>Maps a Discord status to a coarse meaning.</summary>
     private static DiscordFailureKind KindOf(HttpStatusCode status) => (int)status switch
     {
         429 => DiscordFailureKind.RateLimited,

@@ -11,7 +11,7 @@ public enum DiscordFailureKind
     RateLimited,
 
     /// <summary>
-    /// The request was stopped before it had any point in Discord's data's route (HTTP 503), so
+    /// The request was stopped before it had any point in Discord's route (HTTP 503), so
     /// the webhook saw nothing and a later attempt can succeed. Kept apart from
     /// <see cref="Uncertain" />: the two answer different questions, and only this one can say the
     /// message never left.
@@ -26,8 +26,8 @@ public enum DiscordFailureKind
     Uncertain,
 
     /// <summary>
-    /// The answer arrived but was not in Discord's data's shape, so nothing was learned about the
-    /// outcome. It says so rather than pretending to be [uncertain](Uncertain).
+    /// The answer arrived but was not in the shape of Discord's API, so nothing was learned about the
+    /// outcome. It says so rather than pretending to be <see cref="Uncertain" />.
     /// </summary>
     UnreadableAnswer,
 

@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 namespace Renrelia.Hostpanel.Plugins.Discord.Infrastructure.Dtos;
 
 /// <summary>
-/// The error Discord returns with a non-success answer. Both fields are optional in Discord's data;
+/// The error Discord returns with a non-success answer. Both fields are optional in Discord's API;
 /// the status code, which always arrives, classifies the failure.
 /// </summary>
 internal sealed class DiscordErrorWire

@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 namespace Renrelia.Hostpanel.Plugins.Discord.Infrastructure.Dtos;
 
 /// <summary>
-/// The body of one webhook message as Discord's data expects it. Only the fields this plugin meant
+/// The body of one webhook message as Discord's API expects it. Only the fields this plugin meant
 /// to set are filled: everything else Discord supports is left out rather than left empty, so a
 /// field cannot be sent that this plugin never reasoned about.
 /// </summary>
